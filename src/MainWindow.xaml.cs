@@ -12,7 +12,7 @@ namespace WndHider
 	/// </summary>
 	public partial class MainWindow : Window
 	{
-		const int WM_APPCOMMAND=0x031D;
+		const int WM_APPCOMMAND=0x0319;
 		const int APPCOMMAND_VOLUME_MUTE=0x80000;
 
 
