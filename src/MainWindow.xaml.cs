@@ -153,6 +153,7 @@ namespace WndHider
 			                                                                         	// ends.
 			                                                                         	if(this.bmt){
 			                                                                         		this.MuteTog();
+			                                                                         		this.bmt=false;
 			                                                                         	}
 			                                                                         	System.Windows.Application.Current.Shutdown();
 			                                                                         }));
