@@ -81,14 +81,15 @@ namespace WndHider
 			this.DisplayW(ref this.WndCurrent,ref ncW);
 		}
 		/// <summary>
-		/// Asks the hidden window to close instead of restoring it, then resets the same state
-		/// DisplayW does.
+		/// Shows the hidden window and asks it to close, so one that prompts or refuses stays in
+		/// reach, then resets the same state DisplayW does.
 		/// </summary>
 		void CloseClick(object sender,EventArgs e)
 		{
 			this.ncW.Visible=false;
 			if(WndCurrent!=null){
 				if(WndCurrent.Exist){
+					WndCurrent.Visible=true;
 					WndCurrent.Close();
 				}
 			}
