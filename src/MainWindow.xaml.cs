@@ -108,7 +108,9 @@ namespace WndHider
 				if(w.Visible){
 					w.Visible=false;
 					if(showic){
+						System.Drawing.Icon old=ntic.Icon;
 						ntic.Icon=w.Logo;
+						if(old!=null) old.Dispose();
 						// Tray tooltip text must stay under 64 characters, so longer titles are
 						// cut to 63.
 						if(w.Title.Length<64) ntic.Text=w.Title;
@@ -142,7 +144,9 @@ namespace WndHider
 		void HideMe()
 		{
 			this.Visibility=System.Windows.Visibility.Hidden;
+			System.Drawing.Icon old=ncself.Icon;
 			ncself.Icon=new Wnd(new System.Windows.Interop.WindowInteropHelper(this).Handle).Logo;
+			if(old!=null) old.Dispose();
 			ncself.Text=this.Title;
 			// Handlers are added on each call to HideMe, so every hide attaches another
 			// DoubleClick handler.

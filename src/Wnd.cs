@@ -90,7 +90,7 @@ namespace WndHider
 				try{
 					// Reading the main module of another process can throw, for example across
 					// bitness or access limits. The empty result then makes Logo return null.
-					System.Diagnostics.Process p=System.Diagnostics.Process.GetProcessById(this.ProcessID);
+					using(System.Diagnostics.Process p=System.Diagnostics.Process.GetProcessById(this.ProcessID))
 					return p.MainModule.FileName;
 				}catch{
 					return string.Empty;
@@ -121,7 +121,7 @@ namespace WndHider
 						if(this.ShowStatus!=WndShowStat.Min)ShowWindow(Handle,showflag.SW_SHOWMINNOACTIVE);
 						break;
 					case WndShowStat.Norm:
-						if(this.ShowStatus!=WndShowStat.Norm)ShowWindow(Handle,showflag.SW_SHOWDEFAULT);
+						if(this.ShowStatus!=WndShowStat.Norm)ShowWindow(Handle,showflag.SW_RESTORE);
 						break;
 				}
 			}
