@@ -32,7 +32,7 @@ namespace WndHider
 					// launch can start.
 					mut=new System.Threading.Mutex(true,"WndHdr_Morgan");
 					
-					this.Exit+=((param0, param1) => {
+					this.Exit+=((sender, e) => {
 					           	mut.Dispose();
 					           });
 					

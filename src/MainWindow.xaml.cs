@@ -150,9 +150,9 @@ namespace WndHider
 			ncself.Text=this.Title;
 			// Handlers are added on each call to HideMe, so every hide attaches another
 			// DoubleClick handler.
-			ncself.DoubleClick+=((param0, param1) => DisPlayMe());
-			System.Windows.Forms.MenuItem msd=new System.Windows.Forms.MenuItem("显示",((param0, param1) => DisPlayMe()));
-			System.Windows.Forms.MenuItem msc=new System.Windows.Forms.MenuItem("退出",((param0, param1) =>
+			ncself.DoubleClick+=((sender, e) => DisPlayMe());
+			System.Windows.Forms.MenuItem msd=new System.Windows.Forms.MenuItem("显示",((sender, e) => DisPlayMe()));
+			System.Windows.Forms.MenuItem msc=new System.Windows.Forms.MenuItem("退出",((sender, e) =>
 			                                                                         {
 			                                                                         	// Undo a mute this tool applied before the process
 			                                                                         	// ends.
@@ -162,7 +162,7 @@ namespace WndHider
 			                                                                         	}
 			                                                                         	System.Windows.Application.Current.Shutdown();
 			                                                                         }));
-			System.Windows.Forms.MenuItem msabout=new System.Windows.Forms.MenuItem("关于...",(param0,param1)=>
+			System.Windows.Forms.MenuItem msabout=new System.Windows.Forms.MenuItem("关于...",(sender,e)=>
 			                                                                         Label_MouseLeftButtonDown(null,null));
 			ncself.ContextMenu=new System.Windows.Forms.ContextMenu(new System.Windows.Forms.MenuItem[]{msd,msc,msabout});
 			ncself.Visible=true;
