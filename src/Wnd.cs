@@ -141,9 +141,7 @@ namespace WndHider
 		{
 			get{
 				try{
-					System.Drawing.Icon ic=Icon.ExtractAssociatedIcon(this.ModuleFileName);
-					if(ic==null)return null;
-					return ic;
+					return Icon.ExtractAssociatedIcon(this.ModuleFileName);
 				}catch{
 					return null;
 				}
